@@ -60,7 +60,7 @@ namespace NexusRoles.Tests
             punManager.AddComponent<PhotonView>();
             punManager.AddComponent<PunManager>();
             new GameObject("Main Camera").AddComponent<Camera>();
-            Player = AddPlayer("local", true);
+            Player ??= AddPlayer("local", true);
             EngineHost.Frame();
             new GameObject("Level Generator").AddComponent<LevelGenerator>().GenerateDone();
             EngineHost.Frame();
@@ -80,6 +80,8 @@ namespace NexusRoles.Tests
             player.physGrabber.grabStrength = 1f;
             if (local)
             {
+                // The local player is kept from level to level.
+                Object.DontDestroyOnLoad(avatar);
                 PlayerAvatar.instance = player;
                 PhysGrabber.instance = player.physGrabber;
                 PlayerController controller = PlayerController.instance = avatar.AddComponent<PlayerController>();
