@@ -55,7 +55,11 @@ namespace NexusRoles.Tests
         public void LoadLevel(string scene)
         {
             EngineHost.LoadScene(scene);
-            new GameObject("Stats Manager").AddComponent<StatsManager>();
+            if (Player == null)
+            {
+                // The stats, like the local player, last the whole run.
+                Object.DontDestroyOnLoad(new GameObject("Stats Manager").AddComponent<StatsManager>());
+            }
             GameObject punManager = new GameObject("Pun Manager");
             punManager.AddComponent<PhotonView>();
             punManager.AddComponent<PunManager>();
