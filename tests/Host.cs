@@ -23,7 +23,7 @@ namespace NexusRoles.Tests
         /// <summary>
         /// A fresh game whose config file holds the given text, if any, before the plug-in loads.
         /// </summary>
-        public static Host Load(string config = null)
+        public static Host Load(string config = null, SystemLanguage language = SystemLanguage.English)
         {
             if (NexusRolesPlugin.Instance != null)
             {
@@ -33,7 +33,7 @@ namespace NexusRoles.Tests
             }
             EngineHost.Reset();
             NexusRolesPlugin.GUIinstance = null;
-            Application.systemLanguage = SystemLanguage.English;
+            Application.systemLanguage = language;
             Paths.ConfigPath = Path.Combine(Path.GetTempPath(), "NexusRolesTests");
             Directory.CreateDirectory(Paths.ConfigPath);
             File.WriteAllText(ConfigFile, config ?? "");
