@@ -6,11 +6,12 @@ using BepInEx;
 using NexusRoles;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 Console.WriteLine($"Config folder: {Paths.ConfigPath}");
 new GameObject("BepInEx_Manager").AddComponent<NexusRolesPlugin>();
 
-EngineHost.LoadScene("Level");
+SceneManager.LoadScene("Level");
 new GameObject("Stats Manager").AddComponent<StatsManager>();
 GameObject punManager = new GameObject("Pun Manager");
 punManager.AddComponent<PhotonView>();

@@ -17,7 +17,7 @@ namespace Photon.Realtime
 
 namespace Photon.Pun
 {
-    public enum RpcTarget { All, Others, MasterClient, AllBuffered, OthersBuffered }
+    public enum RpcTarget { All }
 
     [AttributeUsage(AttributeTargets.Method)]
     public class PunRPC : Attribute;
@@ -40,10 +40,8 @@ namespace Photon.Pun
         private static int lastViewId;
 
         public int ViewID { get; set; }
-        public Player Owner { get; set; } = PhotonNetwork.LocalPlayer;
-        /// <summary>The owner, unless the host hands control to another player.</summary>
-        public Player Controller { get => controller ?? Owner; set => controller = value; }
-        private Player controller;
+        public Player Owner { get; } = PhotonNetwork.LocalPlayer;
+        public Player Controller => Owner;
         public int OwnerActorNr => Owner?.ActorNumber ?? 0;
         public bool IsMine => Controller.ActorNumber == PhotonNetwork.LocalPlayer.ActorNumber;
 

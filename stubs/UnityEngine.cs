@@ -229,7 +229,11 @@ namespace UnityEngine
         internal GameObject(string name, bool inScene)
         {
             this.name = name;
-            SetScene(inScene);
+            this.inScene = inScene;
+            if (inScene)
+            {
+                EngineHost.objects.Add(this);
+            }
         }
 
         public Transform transform => (Transform)components[0];
@@ -297,7 +301,7 @@ namespace UnityEngine
             {
                 EngineHost.objects.Add(this);
             }
-            foreach (Transform child in components.Count > 0 ? transform.children : new List<Transform>())
+            foreach (Transform child in transform.children)
             {
                 child.gameObject.SetScene(value);
             }
@@ -521,7 +525,7 @@ namespace UnityEngine
             AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(typeName) ?? a.GetType("UnityEngine." + typeName)).First(t => t != null);
     }
 
-    /// <summary>The host's part of the engine: runs frames, presses keys, loads scenes, and keeps
+    /// <summary>The host's part of the engine: runs frames, presses keys, and keeps
     /// the text drawn by the last frame's OnGUI calls.</summary>
     public static class EngineHost
     {
@@ -583,8 +587,6 @@ namespace UnityEngine
                 Frame(deltaTime);
             }
         }
-
-        public static void LoadScene(string sceneName) => SceneManager.LoadScene(sceneName);
 
         /// <summary>Forgets every object, coroutine and key, as a fresh start of the game.</summary>
         public static void Reset()

@@ -3,6 +3,7 @@ using BepInEx;
 using NexusRoles.Roles.Patches;
 using Photon.Pun;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -54,7 +55,7 @@ namespace NexusRoles.Tests
 
         public void LoadLevel(string scene)
         {
-            EngineHost.LoadScene(scene);
+            SceneManager.LoadScene(scene);
             if (Player == null)
             {
                 // The stats, like the local player, last the whole run.
