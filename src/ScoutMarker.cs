@@ -33,9 +33,7 @@ namespace NexusRoles
                 return;
             }
             cooldownLeft -= Time.deltaTime;
-            PlayerAvatar player = PlayerAvatar.instance;
-            if (!ClassManager.isScout || player == null || player.playerHealth.health <= 0 || !SemiFunc.RunIsLevel() || SemiFunc.RunIsShop() ||
-                cooldownLeft > 0f || !Input.GetKeyDown(settings.ScoutKey.Value))
+            if (!ClassManager.isScout || !ClassManager.LocalPlayerAliveInLevel() || cooldownLeft > 0f || !Input.GetKeyDown(settings.ScoutKey.Value))
             {
                 return;
             }

@@ -34,6 +34,15 @@ namespace NexusRoles.Roles.Patches
         public static bool isEngineer => roleId == 11;
         public static bool isSavior => roleId == 13;
 
+        /// <summary>
+        /// Roles act only while the local player is alive in a level, not in the shop or a menu.
+        /// </summary>
+        public static bool LocalPlayerAliveInLevel()
+        {
+            PlayerAvatar player = PlayerAvatar.instance;
+            return player != null && player.playerHealth.health > 0 && SemiFunc.RunIsLevel() && !SemiFunc.RunIsShop();
+        }
+
         public static void AssignRole(System.Random random)
         {
             SetRole(NexusRolesPlugin.Settings.GetSelectedRoleId(random), random);

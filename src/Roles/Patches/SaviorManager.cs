@@ -25,8 +25,8 @@ namespace NexusRoles.Roles.Patches
             cooldownLeft -= Time.deltaTime;
             messageLeft -= Time.deltaTime;
             NexusRolesConfig settings = NexusRolesPlugin.Settings;
-            if (!ClassManager.isSavior || playerAvatar != PlayerAvatar.instance || !SemiFunc.RunIsLevel() || SemiFunc.RunIsShop() ||
-                playerAvatar.playerHealth.health <= 0 || !Input.GetKeyDown(settings.SaviorKey.Value))
+            if (!ClassManager.isSavior || playerAvatar != PlayerAvatar.instance || !ClassManager.LocalPlayerAliveInLevel() ||
+                !Input.GetKeyDown(settings.SaviorKey.Value))
             {
                 return;
             }

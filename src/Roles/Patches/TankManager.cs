@@ -18,8 +18,7 @@ namespace NexusRoles.Roles.Patches
 
         private void Update()
         {
-            if (!ClassManager.isTank || playerAvatar != PlayerAvatar.instance || !SemiFunc.RunIsLevel() || SemiFunc.RunIsShop() ||
-                playerAvatar.playerHealth.health <= 0)
+            if (!ClassManager.isTank || playerAvatar != PlayerAvatar.instance || !ClassManager.LocalPlayerAliveInLevel())
             {
                 regenTimer = 0f;
                 return;

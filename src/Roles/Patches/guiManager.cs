@@ -102,11 +102,11 @@ namespace NexusRoles.Roles.Patches
             overchargeLeft -= Time.deltaTime;
             EndBoosts();
 
-            PlayerAvatar player = PlayerAvatar.instance;
-            if (player == null || player.playerHealth.health <= 0 || !SemiFunc.RunIsLevel() || SemiFunc.RunIsShop())
+            if (!ClassManager.LocalPlayerAliveInLevel())
             {
                 return;
             }
+            PlayerAvatar player = PlayerAvatar.instance;
             RegenerateMana(settings.MageMaxMana.Value);
             float overcharge = overchargeLeft > 0f ? settings.MageOverchargeMultiplier.Value : 1f;
             if (Input.GetKeyDown(settings.HealKey.Value) && Spend(HealCost))
