@@ -100,15 +100,17 @@ namespace NexusRoles.Tests
         [InlineData(false)]
         public void ARevivedPlayerGetsANewRoleOnlyWhenTheSettingIsOn(bool newRoleAfterRevive)
         {
-            Host host = Host.Level("Runner");
+            Host host = Host.Level("Tank");
             host.Settings.AssignRoleAfterRevive.Value = newRoleAfterRevive;
-            host.Settings.EnableRunner.Value = false;
+            host.Settings.EnableTank.Value = false;
             host.Player.playerHealth.health = 0;
 
             host.Player.Revive();
 
-            Assert.Equal(newRoleAfterRevive, ClassManager.roleId != 1);
+            Assert.Equal(newRoleAfterRevive, ClassManager.roleId != 2);
             Assert.NotEqual(-1, ClassManager.roleId);
+            // The revive's 1 health, halved back from the Tank's, still leaves the player alive.
+            Assert.True(host.Player.playerHealth.health > 0);
         }
 
         [Fact]

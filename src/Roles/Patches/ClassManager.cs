@@ -180,9 +180,10 @@ namespace NexusRoles.Roles.Patches
             if (healthMultiplier != 1f)
             {
                 PlayerHealth health = player.playerHealth;
+                // A living player keeps at least 1 health, however the scaled value rounds.
                 HealthManager.instance.SetHealth(player.steamID,
                     Mathf.RoundToInt(Scale(health.maxHealth, healthMultiplier, 0f, undo)),
-                    Mathf.RoundToInt(Scale(health.health, healthMultiplier, 0f, undo)));
+                    Mathf.Max(Mathf.Min(1, health.health), Mathf.RoundToInt(Scale(health.health, healthMultiplier, 0f, undo))));
             }
         }
 
