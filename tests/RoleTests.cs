@@ -32,6 +32,13 @@ namespace NexusRoles.Tests
             Assert.Equal(-1, ClassManager.roleId);
             Assert.Equal((2f, 100), (host.Controller.MoveSpeed, host.Player.playerHealth.maxHealth));
             Assert.Equal("", EngineHost.ScreenText);
+
+            // Undoing the Athletic's flat stamina bonus leaves no negative stamina.
+            host.Settings.SavedRole.Value = "Athletic";
+            host.LoadLevel("Level");
+            host.Controller.EnergyCurrent = 5f;
+            host.LoadLevel("Shop");
+            Assert.Equal((40f, 0f), (host.Controller.EnergyStart, host.Controller.EnergyCurrent));
         }
 
         [Fact]

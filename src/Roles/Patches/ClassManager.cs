@@ -167,7 +167,8 @@ namespace NexusRoles.Roles.Patches
             controller.SprintSpeed = Scale(controller.SprintSpeed, speedMultiplier, 0f, undo);
             controller.CrouchSpeed = Scale(controller.CrouchSpeed, speedMultiplier, 0f, undo);
             controller.EnergyStart = Scale(controller.EnergyStart, staminaMultiplier, staminaBonus, undo);
-            controller.EnergyCurrent = Scale(controller.EnergyCurrent, staminaMultiplier, staminaBonus, undo);
+            // Undoing a flat bonus from stamina already spent stops at zero.
+            controller.EnergyCurrent = Mathf.Max(0f, Scale(controller.EnergyCurrent, staminaMultiplier, staminaBonus, undo));
             controller.JumpForce = Scale(controller.JumpForce, jumpMultiplier, jumpBonus, undo);
             controller.sprintRechargeAmount = Scale(controller.sprintRechargeAmount, sprintRechargeMultiplier, 0f, undo);
             PhysGrabber.instance.grabRange = Scale(PhysGrabber.instance.grabRange, grabRangeMultiplier, 0f, undo);
