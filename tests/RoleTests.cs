@@ -149,6 +149,12 @@ namespace NexusRoles.Tests
             Assert.Equal(35f, host.Controller.EnergyStart);
             EngineHost.Run(15f);
             Assert.Equal(40f, host.Controller.EnergyStart);
+
+            // Stamina still sacrificed when the role ends comes back before the next role's changes.
+            Host.Press(KeyCode.C);
+            host.Settings.SavedRole.Value = "Runner";
+            host.LoadLevel("Level");
+            Assert.Equal((60f, 60f), (host.Controller.EnergyStart, host.Controller.EnergyCurrent));
         }
     }
 }

@@ -121,6 +121,10 @@ namespace NexusRoles.Roles.Patches
             {
                 NexusRolesPlugin.GUIinstance.ResetMage();
             }
+            if (isEngineer)
+            {
+                PlayerAvatar.instance.GetComponent<EngineerManager>().ReturnSacrificedEnergy();
+            }
             if (roleId != -1)
             {
                 ApplyStats(true);

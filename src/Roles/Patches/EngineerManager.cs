@@ -89,6 +89,18 @@ namespace NexusRoles.Roles.Patches
             }
         }
 
+        /// <summary>
+        /// Called by ClassManager when the Engineer role ends, before the next role's changes: the
+        /// stamina still sacrificed comes back at once, as the restore ticks would have brought it.
+        /// </summary>
+        internal void ReturnSacrificedEnergy()
+        {
+            PlayerController.instance.EnergyStart += sacrificedEnergy;
+            PlayerController.instance.EnergyCurrent += sacrificedEnergy;
+            sacrificedEnergy = 0f;
+            regenTimer = 0f;
+        }
+
         private void TryChargeHeldItem(float staminaCost)
         {
             // One remote request at a time. Max stamina must cover the cost, so reserving it never
