@@ -58,13 +58,15 @@ namespace NexusRoles.Tests
         [Fact]
         public void InAllModeTheSaviorGivesAllItsHealth()
         {
-            Host host = Host.Level("Savior", "[Savior]\nHealth Sacrifice = All");
+            Host host = Host.Level("Savior", "[Savior]\nHealth Sacrifice = All\nAlly Revive Health = 100");
             host.Player.playerHealth.health = 80;
             PlayerAvatar ally = HoldDeadAllysHead(host);
+            ally.playerHealth.maxHealth = 75;
 
             Host.Press(KeyCode.U);
 
-            Assert.Equal((25, 0), (ally.playerHealth.health, host.Player.playerHealth.health));
+            // The revive health stops at the ally's max health.
+            Assert.Equal((75, 0), (ally.playerHealth.health, host.Player.playerHealth.health));
             Assert.Contains("You sacrificed 80 health.", EngineHost.ScreenText);
         }
     }

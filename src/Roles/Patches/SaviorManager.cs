@@ -54,9 +54,10 @@ namespace NexusRoles.Roles.Patches
                 return;
             }
             PlayerAvatar ally = head.playerAvatar;
-            // The game's revive gives 1 health; the rest of SaviorReviveHealth comes after it.
+            // The game's revive gives 1 health; the rest of SaviorReviveHealth, up to the ally's max
+            // health, comes after it.
             ally.Revive();
-            HealthManager.instance.SetHealth(ally.steamID, ally.playerHealth.maxHealth, settings.SaviorReviveHealth.Value);
+            HealthManager.instance.SetHealth(ally.steamID, ally.playerHealth.maxHealth, Mathf.Min(ally.playerHealth.maxHealth, settings.SaviorReviveHealth.Value));
             health.Hurt(cost);
             cooldownLeft = ReviveCooldownSeconds;
             Show(NexusLocalization.ReviveSuccess + cost + NexusLocalization.ReviveSuccessSuffix);
