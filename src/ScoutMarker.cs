@@ -52,7 +52,11 @@ namespace NexusRoles
             foreach (EnemyHealth enemy in markedEnemies)
             {
                 Vector3 screen = Camera.main.WorldToScreenPoint(enemy.transform.position);
-                GUI.Label(new Rect(screen.x - 40f, Screen.height - screen.y, 80f, 20f), NexusLocalization.Text("Enemy", "Враг", "Ворог"));
+                // An enemy behind the camera has no point on screen.
+                if (screen.z > 0f)
+                {
+                    GUI.Label(new Rect(screen.x - 40f, Screen.height - screen.y, 80f, 20f), NexusLocalization.Text("Enemy", "Враг", "Ворог"));
+                }
             }
         }
     }

@@ -21,6 +21,8 @@ namespace NexusRoles.Tests
             Host.Level("Scout");
             AddEnemy(-2f);
             AddEnemy(2f);
+            // Behind the camera: no marker at a mirrored point on screen.
+            AddEnemy(0f).transform.position = new Vector3(0f, 0f, -10f);
 
             Host.Press(KeyCode.G);
             Assert.Equal(new[] { 812f, 1028f }, MarkedAt());
