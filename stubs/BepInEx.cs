@@ -201,6 +201,16 @@ namespace BepInEx.Configuration
                     text.AppendLine($"{entry.Key} = {ConfigEntryBase.Write(entry.BoxedValue)}");
                 }
             }
+            // Lines read from the file that no entry is bound to are written back as they were.
+            foreach (IGrouping<string, KeyValuePair<(string, string), string>> section in
+                saved.Where(line => !entries.Exists(e => (e.Section, e.Key) == line.Key)).GroupBy(line => line.Key.Item1))
+            {
+                text.AppendLine().AppendLine($"[{section.Key}]");
+                foreach (KeyValuePair<(string, string), string> line in section)
+                {
+                    text.AppendLine($"{line.Key.Item2} = {line.Value}");
+                }
+            }
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFilePath)));
             File.WriteAllText(ConfigFilePath, text.ToString());
         }

@@ -9,9 +9,11 @@ namespace NexusRoles.Tests
         [Fact]
         public void LoadingWritesTheConfigWithItsDefaultsAndRegistersBothUpgrades()
         {
-            Host.Load();
+            Host.Load("[Role]\nOld Role Setting = kept");
 
             string config = File.ReadAllText(Host.ConfigFile);
+            // A line that the plug-in binds no entry to stays in the file.
+            Assert.Contains("Old Role Setting = kept", config);
             Assert.Contains("Your selected role = Strongman", config);
             Assert.Contains("Revive Ally = U", config);
             Assert.Contains("Charge Stamina Cost = 10", config);
