@@ -354,7 +354,7 @@ namespace NexusRoles
 		/// Adds an empty dictionary the first time a key is seen and returns that same object
 		/// afterwards. Returns null when StatsManager.instance is null.
 		/// </summary>
-		private static Dictionary<string, int> EnsureUpgradeDictionary(string statKey)
+		internal static Dictionary<string, int> EnsureUpgradeDictionary(string statKey)
 		{
 			if (StatsManager.instance == null)
 			{

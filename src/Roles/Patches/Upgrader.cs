@@ -9,12 +9,7 @@ namespace NexusRoles.Roles.Patches
     {
         public static void SetStat(int level, string steamId, string statKey)
         {
-            if (!StatsManager.instance.dictionaryOfDictionaries.TryGetValue(statKey, out Dictionary<string, int> stat))
-            {
-                stat = new Dictionary<string, int>();
-                StatsManager.instance.dictionaryOfDictionaries.Add(statKey, stat);
-            }
-            stat[steamId] = level;
+            NexusRolesPlugin.EnsureUpgradeDictionary(statKey)[steamId] = level;
         }
 
         /// <summary>
