@@ -65,14 +65,7 @@ namespace Photon.Pun
                 object[] arguments = method.GetParameters().Length == parameters.Length
                     ? parameters
                     : parameters.Append(new PhotonMessageInfo(PhotonNetwork.LocalPlayer)).ToArray();
-                try
-                {
-                    method.Invoke(component, arguments);
-                }
-                catch (TargetInvocationException e)
-                {
-                    System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(e.InnerException);
-                }
+                method.Invoke(component, BindingFlags.DoNotWrapExceptions, null, arguments, null);
             }
         }
     }

@@ -601,8 +601,7 @@ namespace UnityEngine
         }
 
         internal static List<MonoBehaviour> Running() =>
-            objects.ToList().Where(go => go.activeInHierarchy).SelectMany(go => go.components.ToList())
-                .OfType<MonoBehaviour>().Where(b => b.enabled && !b.destroyed).ToList();
+            Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.enabled && !b.destroyed).ToList();
 
         internal static void Call(MonoBehaviour behaviour, string methodName)
         {
@@ -615,14 +614,7 @@ namespace UnityEngine
                 }
                 methods[(type, methodName)] = method;
             }
-            try
-            {
-                method?.Invoke(behaviour, null);
-            }
-            catch (TargetInvocationException e)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Throw(e.InnerException);
-            }
+            method?.Invoke(behaviour, BindingFlags.DoNotWrapExceptions, null, null, null);
         }
     }
 }
