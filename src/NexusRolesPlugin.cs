@@ -531,16 +531,14 @@ namespace NexusRoles
 		{
 		            if (LevelGenerator.Instance.Generated && !SemiFunc.MenuLevel())
 		            {
-		                int statKey = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, "playerUpgradeManaRegeneration");
-		                Roles.Patches.guiManager.manaRegenRate = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, "playerUpgradeManaRegeneration");
+		                Roles.Patches.guiManager.manaRegenRate = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, ManaUpgradeStatKey);
 		            }
 		}
 		public static void Update_ScoutCooldown()
 		{
 		            if (LevelGenerator.Instance.Generated && !SemiFunc.MenuLevel())
 		            {
-		                int statKey = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, "playerUpgradeScoutCooldownReduction");
-		                ScoutMarker.reductionUpgrades = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, "playerUpgradeScoutCooldownReduction");
+		                ScoutMarker.reductionUpgrades = Roles.Patches.Upgrader.GetStat(PlayerAvatar.instance.steamID, ScoutUpgradeStatKey);
 		            }
 		}
 		public static Font newFont = null;
